@@ -6,7 +6,6 @@ namespace BMDSwitcherAPI
 {
     [ComImport]
     [Guid("267EDB96-5921-4BA5-88BA-C83123E153D2")]
-    [TypeIdentifier]
     [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     public interface IBMDSwitcherKeyPatternParameters
     {

@@ -6,7 +6,6 @@ namespace BMDSwitcherAPI
 {
     [ComImport]
     [Guid("B5240E1F-CE0A-4C38-9FAB-D7FAC227205A")]
-    [TypeIdentifier]
     [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     public interface IBMDSwitcherMediaPlayer
     {

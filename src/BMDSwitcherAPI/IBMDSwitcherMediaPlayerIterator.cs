@@ -6,7 +6,6 @@ namespace BMDSwitcherAPI
 {
     [ComImport]
     [Guid("E910816F-59CB-4224-A77F-06DE3D232275")]
-    [TypeIdentifier]
     [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     public interface IBMDSwitcherMediaPlayerIterator
     {

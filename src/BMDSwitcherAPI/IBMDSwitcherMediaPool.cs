@@ -6,7 +6,6 @@ namespace BMDSwitcherAPI
 {
     [ComImport]
     [Guid("33D14916-8E2C-46CC-A63B-2C9213A572C1")]
-    [TypeIdentifier]
     [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     public interface IBMDSwitcherMediaPool
     {

@@ -6,7 +6,6 @@ namespace BMDSwitcherAPI
 {
     [ComImport]
     [Guid("6604B7AD-A814-46B2-8C69-C1C38815419A")]
-    [TypeIdentifier]
     [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     public interface IBMDSwitcherMixEffectBlock
     {

@@ -5,7 +5,6 @@ using System.Runtime.InteropServices;
 namespace BMDSwitcherAPI
 {
     [ComImport]
-    [TypeIdentifier]
     [Guid("7C8B477A-6BE3-4E85-B8EE-BE58BEC28958")]
     [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     public interface IBMDSwitcherSaveRecall

@@ -7,7 +7,6 @@ namespace BMDSwitcherAPI
     [ComImport]
     [Guid("235C654C-7389-4D3E-AB46-D0078D065940")]
     [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
-    [TypeIdentifier]
     public interface IBMDSwitcherStills
     {
         [MethodImpl(MethodImplOptions.InternalCall)]

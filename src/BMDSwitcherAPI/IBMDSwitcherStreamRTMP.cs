@@ -7,7 +7,6 @@ namespace BMDSwitcherAPI
     [ComImport]
     [Guid("AF7170E6-CBEB-4682-8511-8D2C6B2A2241")]
     [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
-    [TypeIdentifier]
     public interface IBMDSwitcherStreamRTMP
     {
         [MethodImpl(MethodImplOptions.InternalCall)]

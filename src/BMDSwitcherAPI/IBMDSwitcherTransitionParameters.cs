@@ -5,7 +5,6 @@ using System.Runtime.InteropServices;
 namespace BMDSwitcherAPI
 {
     [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
-    [TypeIdentifier]
     [Guid("83755CE5-748B-4E49-A856-AC95B8CCD215")]
     [ComImport]
     public interface IBMDSwitcherTransitionParameters

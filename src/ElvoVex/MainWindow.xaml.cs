@@ -3,14 +3,8 @@ using NAudio.Wave;
 using Newtonsoft.Json;
 using ElvoVex.Audio;
 using ElvoVex.Camera;
-using ElvoVex.Camera.Avermedia;
-using ElvoVex.Camera.Ip;
 using ElvoVex.Display;
-using ElvoVex.Kaltura;
-using ElvoVex.Local_Ai;
-using ElvoVex.Panopto;
 using ElvoVex.Powerpoint;
-using ElvoVex.Whisper;
 using ElvoVex;
 using System;
 using System.Diagnostics;
@@ -25,7 +19,6 @@ using System.Windows.Threading;
 using Windows.ApplicationModel;
 using Windows.ApplicationModel.AppService;
 using Windows.Foundation.Collections;
-using Windows.System.Display;
 
 namespace ElvoVex
 {
@@ -727,8 +720,10 @@ namespace ElvoVex
                         ShowBrowser();
                         break;
                     case "MINIMIZE":
+                        WindowState = WindowState.Minimized;
                         break;
                     case "MAXIMIZE":
+                        WindowState = WindowState.Maximized;
                         break;
                 }
             }
@@ -739,6 +734,7 @@ namespace ElvoVex
 
         private void SetBrowserUrl(string url)
         {
+            Browser.Navigate(new Uri(url));
         }
 
         private void ShowBrowser()

@@ -7,12 +7,13 @@ namespace ElvoVex
 
         public Vector2 (float _x, float _y = 0)
         {
-            
+            X = _x;
+            Y = _y;
         }
 
-        public int Length()
+        public float Length()
         {
-            return 0;
+            return (float)System.Math.Sqrt(X * X + Y * Y);
         }
 
         public void Normalize()

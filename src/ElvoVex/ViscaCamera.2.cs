@@ -283,5 +283,8 @@ namespace ElvoVex
         MD_DispTimeInq = 0x070F,
         MD_RefModeInq = 0x0710,
         MD_RefTimeInq = 0x0711,
+        CAM_DeviceType = 0x0002,
+        CAM_LensInformation = 0x7E7E,
+        CAM_CameraInformation = 0x7E7F,
     }
 }

@@ -1,5 +1,3 @@
-using Windows.Media.Devices;
-using Windows.System.Diagnostics;
 using System;
 using System.Diagnostics.Contracts;
 using System.Net;
@@ -11,17 +9,6 @@ using System.Threading.Tasks;
 
 namespace ElvoVex
 {
-
-    // ======== ENUMS ========
-    public enum CameraDirection
-    {
-        Up, Down, Left, Right,
-        UpLeft, UpRight, DownLeft, DownRight,
-        Stop
-    }
-
-    public enum PanDirection { Left, Right, Stop }
-    public enum TiltDirection { Up, Down, Stop }
     public class ViscaCameraIP : IDisposable
     {
         // ======== CONSTRUCTOR ========

@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Windows.ApplicationModel.Background;
 using Windows.Foundation.Collections;
-using Windows.System.UserProfile;
 
 namespace ElvoVex
 {
