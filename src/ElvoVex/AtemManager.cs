@@ -1258,7 +1258,7 @@ namespace ElvoVex
                     if (paramname.Equals("edge"))
                         m_switcherKeyAdvancedChromaParameters.GetKeyEdge(out val);
 
-                    ival = (int)(val * 100);
+                    ival = (int)Math.Round(val * 100);
                 }
 
                 return ival;
@@ -1283,15 +1283,15 @@ namespace ElvoVex
                 if (m_switcherKeyAdvancedChromaParameters != null)
                 {
                     m_switcherKeyAdvancedChromaParameters.GetForegroundLevel(out val);
-                    ival = (int)(val * 100);
+                    ival = (int)Math.Round(val * 100);
                     str += ival.ToString();
 
                     m_switcherKeyAdvancedChromaParameters.GetBackgroundLevel(out val);
-                    ival = (int)(val * 100);
+                    ival = (int)Math.Round(val * 100);
                     str += "," + ival.ToString();
 
                     m_switcherKeyAdvancedChromaParameters.GetKeyEdge(out val);
-                    ival = (int)(val * 100);
+                    ival = (int)Math.Round(val * 100);
                     str += "," + ival.ToString();
 
                     RGBColor rgbc = getSwitcherKeySampledColor();
