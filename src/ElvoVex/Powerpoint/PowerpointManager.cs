@@ -238,7 +238,7 @@ namespace ElvoVex.Powerpoint
                 promptertextfilename = "";
                 if (objPres != null)
                 {
-                    objPres.SlideShowWindow.View.Exit();
+                    if (isrunning) objPres.SlideShowWindow.View.Exit();
 
                     objPres.Close();
                     objPres = null; 
