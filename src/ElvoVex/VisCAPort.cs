@@ -40,6 +40,8 @@ namespace ElvoVex
 
 
             this.Open();
+            if (Type.GetType("Mono.Runtime") != null) //Mono never raises DataReceived
+                new Thread(PollDataReceived) { IsBackground = true }.Start();
 
             this.Send(VISCAPacket.IF_Clear());
             Thread.Sleep(300);
@@ -117,6 +119,21 @@ namespace ElvoVex
                 }
             }
 
+        }
+        private void PollDataReceived()
+        {
+            while (IsOpen)
+            {
+                try
+                {
+                    if (this.BytesToRead > 0)
+                        SerialPort_DataReceived(this, null);
+                }
+                catch
+                {
+                }
+                Thread.Sleep(10);
+            }
         }
         public List<ViscaCamera> GetCameras()
         {
