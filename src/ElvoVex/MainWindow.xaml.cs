@@ -510,7 +510,7 @@ namespace ElvoVex
             try
             {
                 atemManager = new AtemManager();
-                await atemManager.initAsync("192.168.10.240", false, false);
+                await atemManager.initAsync(Properties.Settings.Default.SwitcherAddress, false, false);
                 hasAtemService = true;
 
             }

@@ -12,5 +12,14 @@ namespace ElvoVex.Properties {
                 return defaultInstance;
             }
         }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("192.168.10.240")]
+        public string SwitcherAddress {
+            get {
+                return ((string)(this["SwitcherAddress"]));
+            }
+        }
     }
 }
