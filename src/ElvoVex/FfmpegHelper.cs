@@ -33,7 +33,7 @@ namespace ElvoVex
                 process.StartInfo.RedirectStandardInput = true;
                 process.StartInfo.RedirectStandardOutput = true;
                 process.StartInfo.RedirectStandardError = true;
-                process.StartInfo.FileName = BaseDir + "ffmpeg.exe";
+                process.StartInfo.FileName = Path.Combine(BaseDir, "ffmpeg.exe");
                 if (!audiodevice.Equals("") && !videodevice.Equals(""))
                 {
                     // Frame size is 1920x1080 unless the server URL contains the word checked
