@@ -139,9 +139,9 @@ namespace ElvoVex
 
         /// <summary>
         /// Returns SUCCESS once both requests are issued, not when the upload ends. Callers poll
-        /// isUploadCompleted, getUploadPercent and GetErrorMessage. The percent and the completed
-        /// and error flags are reset here; a missing file throws from Length and comes back as
-        /// error text.
+        /// isUploadCompleted, getUploadPercent and GetErrorMessage. The percent, the completed and
+        /// error flags and the previous upload's token and entry are reset here; a missing file
+        /// throws from Length and comes back as error text.
         /// </summary>
         public string uploadFile(string filename, string title = "Velmevex video")
         {
@@ -161,6 +161,8 @@ namespace ElvoVex
                 uploadingpercent = 0;
                 uploadcompleted = false;
                 uploaderror = false;
+                token = null;
+                this.entry = null;
                 UploadTokenService.Add(upload).SetCompletion(OnUploadTokenAddComplete).Execute(client);
 
                 // This local entry is separate from the entry field, which only OnMediaAddComplete

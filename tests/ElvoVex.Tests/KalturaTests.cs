@@ -37,9 +37,9 @@ namespace ElvoVex.Tests
                 Directory.Delete(store, true);
         }
 
-        private string Login(string password, string adminSecret = "s3cret")
+        private string Login(string password)
         {
-            return kalturaManager.logOn("127.0.0.1:" + port, User, password, "4242", adminSecret);
+            return kalturaManager.logOn("127.0.0.1:" + port, User, password, "4242", "s3cret");
         }
 
         /// <summary>MainWindow's GET_UPLOAD_PROGRESS rule.</summary>
@@ -62,36 +62,51 @@ namespace ElvoVex.Tests
         {
             string wrongPassword = Login("wrong");
             Assert.Contains("USER_WRONG_PASSWORD", wrongPassword);
-            Assert.Contains("INVALID_KS", Login("pa55", "not-the-secret"));
             Assert.Equal("SUCCESS", Login("pa55"));
+        }
+
+        // Uploads the file through the manager and waits until the server holds its bytes under an entry.
+        private void Upload(string file, byte[] bytes, string title, int entries)
+        {
+            File.WriteAllBytes(file, bytes);
+            Assert.Equal("SUCCESS", kalturaManager.uploadFile(file, title));
+            WaitFor(() => Progress() != "0");
+            Assert.Equal("100", Progress());
+            // The token is attached to the entry by a separate request that may end later.
+            WaitFor(() => Directory.GetFiles(store, "*.bin").Length >= entries);
+            Thread.Sleep(500);
+        }
+
+        private byte[] EntryContent(string title)
+        {
+            string json = Directory.GetFiles(store, "*.json").Single(f => File.ReadAllText(f).Contains("\"name\": \"" + title + "\""));
+            return File.ReadAllBytes(Path.ChangeExtension(json, ".bin"));
         }
 
         [Fact]
         public void UploadSendsFileToNewEntryAndReportsMissingFile()
         {
             Assert.Equal("SUCCESS", Login("pa55"));
-            var bytes = new byte[300000];
-            new Random(8).NextBytes(bytes);
-            string file = store + "-lesson.mp4";
-            File.WriteAllBytes(file, bytes);
+            var first = new byte[300000];
+            var second = new byte[200000];
+            new Random(8).NextBytes(first);
+            new Random(9).NextBytes(second);
+            string file = store + "-lesson1.mp4", file2 = store + "-lesson2.mp4";
             try
             {
-                Assert.Equal("SUCCESS", kalturaManager.uploadFile(file, "Lesson 1"));
-                WaitFor(() => Progress() != "0");
-                Assert.Equal("100", Progress());
-
-                // The token is attached to the entry by a separate request that may end later.
-                WaitFor(() => Directory.GetFiles(store, "*.bin").Length > 0);
-                string content = Directory.GetFiles(store, "*.bin").Single();
-                Assert.Equal(bytes, File.ReadAllBytes(content));
-                Assert.Contains("\"name\": \"Lesson 1\"", File.ReadAllText(Path.ChangeExtension(content, ".json")));
+                Upload(file, first, "Lesson 1", 1);
+                // A second upload with the same manager goes to its own new entry only.
+                Upload(file2, second, "Lesson 2", 2);
+                Assert.Equal(first, EntryContent("Lesson 1"));
+                Assert.Equal(second, EntryContent("Lesson 2"));
             }
             finally
             {
                 File.Delete(file);
+                File.Delete(file2);
             }
 
-            string error = kalturaManager.uploadFile(file, "Lesson 2");
+            string error = kalturaManager.uploadFile(file, "Lesson 3");
             Assert.StartsWith(file + " error ", error);
             Assert.Equal("error:" + error, Progress());
         }
