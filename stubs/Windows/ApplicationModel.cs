@@ -25,33 +25,18 @@ namespace Windows.ApplicationModel.AppService
     public enum AppServiceConnectionStatus
     {
         Success,
-        AppNotInstalled,
-        AppUnavailable,
         AppServiceUnavailable,
-        Unknown,
     }
 
     public enum AppServiceResponseStatus
     {
         Success,
         Failure,
-        ResourceLimitsExceeded,
-        Unknown,
-    }
-
-    public enum AppServiceClosedStatus
-    {
-        Completed,
-        Canceled,
-        ResourceLimitsExceeded,
-        Unknown,
     }
 
     public sealed class AppServiceResponse
     {
         public AppServiceResponseStatus Status { get; internal set; }
-
-        public ValueSet Message { get; internal set; }
     }
 
     public sealed class AppServiceDeferral
@@ -83,7 +68,6 @@ namespace Windows.ApplicationModel.AppService
 
     public sealed class AppServiceClosedEventArgs
     {
-        public AppServiceClosedStatus Status { get; internal set; }
     }
 
     public sealed class AppServiceConnection

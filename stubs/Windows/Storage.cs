@@ -8,9 +8,7 @@ namespace Windows.Storage
 {
     public enum CreationCollisionOption
     {
-        GenerateUniqueName,
         ReplaceExisting,
-        FailIfExists,
         OpenIfExists,
     }
 
@@ -22,8 +20,6 @@ namespace Windows.Storage
         }
 
         public string Path { get; }
-
-        public string Name => System.IO.Path.GetFileName(Path);
     }
 
     public sealed class StorageFolder
