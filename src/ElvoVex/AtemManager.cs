@@ -533,7 +533,7 @@ namespace ElvoVex
 
             Console.WriteLine(r.ToString() + " : " + g.ToString() + " :" + b.ToString());
 
-            return new RGBColor((byte)r, (byte)g, (byte)b);
+            return new RGBColor((byte)Math.Max(0, Math.Min(255, r)), (byte)Math.Max(0, Math.Min(255, g)), (byte)Math.Max(0, Math.Min(255, b)));
         }
 
         public RGBColor getSwitcherKeySampledColorOld()

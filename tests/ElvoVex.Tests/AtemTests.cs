@@ -192,6 +192,14 @@ namespace ElvoVex.Tests
             Assert.Equal(1, Key.OnAir);
             Assert.Equal("57,40,70,26,219,25", Run("GET_CHROMAKEY_PARAMETERS"));
 
+            // An over-bright green lies outside RGB: each channel is clamped, not wrapped.
+            camera.PictureY = 151 / 255.0;
+            camera.PictureCb = 43 / 255.0;
+            camera.PictureCr = 21 / 255.0;
+            Run("START_CHROMAKEY_AUTO_CONFIG");
+            Assert.Equal("0;255;0", Run("STOP_CHROMAKEY_AUTO_CONFIG"));
+            Assert.Equal("57,40,70,0,255,0", Run("GET_CHROMAKEY_PARAMETERS"));
+
             Run("SET_CAMERA_BACKANDWHITE_ON");
             Assert.Equal(0.0, Key.Saturation);
             Run("SET_CAMERA_BACKANDWHITE_OFF");
