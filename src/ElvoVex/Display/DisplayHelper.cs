@@ -40,6 +40,9 @@ namespace ElvoVex.Display
         private static extern int QueryDisplayConfig(uint flags, ref uint numPathArrayElements, [Out] DISPLAYCONFIG_PATH_INFO[] pathArray, ref uint numModeInfoArrayElements, [Out] DISPLAYCONFIG_MODE_INFO[] modeInfoArray, out uint currentTopologyId);
 
         [DllImport("user32.dll")]
+        private static extern int QueryDisplayConfig(uint flags, ref uint numPathArrayElements, [Out] DISPLAYCONFIG_PATH_INFO[] pathArray, ref uint numModeInfoArrayElements, [Out] DISPLAYCONFIG_MODE_INFO[] modeInfoArray, IntPtr currentTopologyId);
+
+        [DllImport("user32.dll")]
         private static extern int SetDisplayConfig(uint numPathArrayElements, IntPtr pathArray, uint numModeInfoArrayElements, IntPtr modeInfoArray, uint flags);
 
         [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Ansi)]
@@ -149,7 +152,9 @@ namespace ElvoVex.Display
 
             var paths = new DISPLAYCONFIG_PATH_INFO[numPaths];
             var modes = new DISPLAYCONFIG_MODE_INFO[numModes];
-            if (QueryDisplayConfig(flags, ref numPaths, paths, ref numModes, modes, out topologyId) != 0)
+            // The topology id is filled only for QDC_DATABASE_CURRENT; other flags must pass NULL.
+            int result = flags == QDC_DATABASE_CURRENT ? QueryDisplayConfig(flags, ref numPaths, paths, ref numModes, modes, out topologyId) : QueryDisplayConfig(flags, ref numPaths, paths, ref numModes, modes, IntPtr.Zero);
+            if (result != 0)
                 return new DISPLAYCONFIG_PATH_INFO[0];
             return paths.Take((int)numPaths).ToArray();
         }
