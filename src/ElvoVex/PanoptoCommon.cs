@@ -23,9 +23,15 @@ namespace ElvoVex
         const string AuthCookieName = ".ASPXAUTH";
 
         /// <summary>
-        /// Set by SetServer; static, so a logon goes to the server the last upload named.
+        /// Starts from the PanoptoServer setting and is set by SetServer; static, so a logon goes
+        /// to the server the last upload named, or to the setting's before any upload.
         /// </summary>
         static string serverUrl = "";
+
+        static PanoptoCommon()
+        {
+            SetServer(Properties.Settings.Default.PanoptoServer);
+        }
 
         /// <summary>
         /// Takes a host name (reached over https) or a full "scheme://host:port" address.

@@ -39,12 +39,12 @@ namespace ElvoVex.Tests
             var manager = new PanoptoManager("");
             string server = "http://127.0.0.1:" + port;
 
-            // UPLOAD names the server; without a file nothing else happens. LOGIN has no server of
-            // its own and goes to the one the last UPLOAD named.
-            Assert.Equal("Empty file path", manager.uploadFile(server, "", "Lecture", Folder, ""));
+            // LOGIN, the first message, has no server of its own and goes to the PanoptoServer setting.
+            Properties.Settings.Default["PanoptoServer"] = server;
             Assert.Throws<WebException>(() => manager.logOn("lecturer", "wrong"));
             string cookie = manager.logOn("lecturer", "secret");
             Assert.False(string.IsNullOrEmpty(cookie));
+            Assert.Equal("Empty file path", manager.uploadFile(server, "", "Lecture", Folder, ""));
 
             // Two full 5 MB parts and a short last one.
             byte[] bytes = new byte[5242880 * 2 + 1000];

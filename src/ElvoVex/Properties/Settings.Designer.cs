@@ -21,5 +21,14 @@ namespace ElvoVex.Properties {
                 return ((string)(this["SwitcherAddress"]));
             }
         }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        public string PanoptoServer {
+            get {
+                return ((string)(this["PanoptoServer"]));
+            }
+        }
     }
 }
