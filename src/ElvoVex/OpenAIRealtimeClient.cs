@@ -1,6 +1,8 @@
 using NAudio.Wave;
 using Newtonsoft.Json.Linq;
 using System;
+using System.IO;
+using System.Linq;
 using System.Net.WebSockets;
 using System.Text;
 using System.Threading;
@@ -12,7 +14,8 @@ namespace ElvoVex
 	{
 		ClientWebSocket _socket;
 		WaveInEvent _waveIn;
-		const string API_KEY = "sk-...";
+		SemaphoreSlim _sendLock = new SemaphoreSlim(1, 1);
+		static readonly string API_KEY = Environment.GetEnvironmentVariable("OPENAI_API_KEY");
 
 		public async Task StartAsync()
 		{
@@ -34,14 +37,25 @@ namespace ElvoVex
 
 			_waveIn.DataAvailable += async (s, a) =>
 			{
-				if (_socket.State == WebSocketState.Open)
+				// One send at a time: the socket refuses a second send while one is pending, and the
+				// recorder reuses its buffer, so the bytes are copied before waiting.
+				byte[] data = a.Buffer.Take(a.BytesRecorded).ToArray();
+				await _sendLock.WaitAsync();
+				try
 				{
-					await _socket.SendAsync(
-						new ArraySegment<byte>(a.Buffer, 0, a.BytesRecorded),
-						WebSocketMessageType.Binary,
-						true,
-						CancellationToken.None
-					);
+					if (_socket.State == WebSocketState.Open)
+					{
+						await _socket.SendAsync(
+							new ArraySegment<byte>(data),
+							WebSocketMessageType.Binary,
+							true,
+							CancellationToken.None
+						);
+					}
+				}
+				finally
+				{
+					_sendLock.Release();
 				}
 			};
 
@@ -51,11 +65,15 @@ namespace ElvoVex
 		async Task ReceiveLoopAsync()
 		{
 			var buffer = new byte[4096];
+			var message = new MemoryStream();
 
 			while (_socket.State == WebSocketState.Open)
 			{
 				var result = await _socket.ReceiveAsync(new ArraySegment<byte>(buffer), CancellationToken.None);
-				string json = Encoding.UTF8.GetString(buffer, 0, result.Count);
+				message.Write(buffer, 0, result.Count);
+				if (!result.EndOfMessage) continue;
+				string json = Encoding.UTF8.GetString(message.ToArray());
+				message.SetLength(0);
 
 				Console.WriteLine("RESPONSE: " + json);
 			}
@@ -64,10 +82,12 @@ namespace ElvoVex
 		public async Task StopAsync()
 		{
 			_waveIn?.StopRecording();
+			_waveIn?.Dispose();
 			if (_socket != null && _socket.State == WebSocketState.Open)
 			{
 				await _socket.CloseAsync(WebSocketCloseStatus.NormalClosure, "Done", CancellationToken.None);
 			}
+			_socket?.Dispose();
 		}
 	}
 
