@@ -286,10 +286,13 @@ namespace ElvoVex
                         model = aiModel,
                         prompt = aiPrompt,
                         stream = false,
-                        num_predict = 1024,
-                        temperature = 0.25,
-                        top_p = 0.9,
-                        stop = new string[]{ }
+                        options = new
+                        {
+                            num_predict = 1024,
+                            temperature = 0.25,
+                            top_p = 0.9,
+                            stop = new string[]{ }
+                        }
                     }), System.Text.Encoding.UTF8, "application/json");
 
                     HttpResponseMessage response = await client.PostAsync(url, content);
@@ -396,7 +399,7 @@ namespace ElvoVex
                 {
                     if (!string.IsNullOrWhiteSpace(LocalAIModel))
                     {
-                        Process.Start("ollama", "stop " + LocalAIModel);
+                        Process.Start("ollama", "stop " + LocalAIModel)?.Dispose();
                         await ServicesLogHelper.Log("Ollama stop command triggered.");
                     }
                 }
@@ -464,7 +467,7 @@ namespace ElvoVex
                 var psi = new ProcessStartInfo
                 {
                     FileName = "python", // adjust if using whisper.exe
-                    Arguments = $"-m whisper \"{audioFilePath}\" --model {model} --output_dir \"{outputDir}\" --output_format json",
+                    Arguments = $"-m whisper \"{audioFilePath}\" --model {model} --output_dir \"{outputDir}\" --output_format json" + (string.IsNullOrEmpty(language) ? "" : " --language " + language),
                     RedirectStandardOutput = true,
                     RedirectStandardError = true,
                     UseShellExecute = false,
@@ -484,8 +487,11 @@ namespace ElvoVex
                 using (var process = new Process { StartInfo = psi })
                 {
                     process.Start();
+                    // Both streams are read at once, so a child that fills one pipe while the other is
+                    // read does not block.
+                    Task<string> stdErrTask = process.StandardError.ReadToEndAsync();
                     stdOut = await process.StandardOutput.ReadToEndAsync();
-                    stdErr = await process.StandardError.ReadToEndAsync();
+                    stdErr = await stdErrTask;
                     process.WaitForExit();
                 }
 
@@ -551,11 +557,13 @@ namespace ElvoVex
                 ProcessStartInfo psi = new ProcessStartInfo
                 {
                     FileName = whisperPath,
-                    Arguments = $"\"{mp3Path}\" --model base --language {language} --output_format txt",
+                    Arguments = $"\"{mp3Path}\" --model base --output_format txt" + (string.IsNullOrEmpty(language) ? "" : " --language " + language),
                     WorkingDirectory = Path.GetDirectoryName(mp3Path),
                     UseShellExecute = false,
-                    RedirectStandardOutput = true,
-                    RedirectStandardError = true,
+                    // Nothing reads whisper's output here, so it is not redirected: a full pipe
+                    // would block whisper and WaitForExit with it.
+                    RedirectStandardOutput = false,
+                    RedirectStandardError = false,
                     CreateNoWindow = true
                 };
 
