@@ -317,7 +317,7 @@ namespace ElvoVex
                         break;
 
                     case "ATEM":
-                        if (atemManager != null)
+                        if (atemManager != null && (atemManager.isConnected() || cmd != "INIT"))
                             return atemManager.ExecuteAppServicesMessage(message);
                         else
                         {
