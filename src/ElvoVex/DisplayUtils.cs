@@ -49,7 +49,7 @@ namespace ElvoVex
                 foreach (ManagementObject mo in searcher.Get())
                 {
                     string instanceName = mo["InstanceName"] as string;
-                    string model = string.Join("", ((ushort[])mo["UserFriendlyName"]).Select(c => (char)c)).Trim('\0');
+                    string model = string.Join("", ((ushort[])mo["UserFriendlyName"] ?? new ushort[0]).Select(c => (char)c)).Trim('\0');
 
                     if (!string.IsNullOrEmpty(instanceName))
                     {
