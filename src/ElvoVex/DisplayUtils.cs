@@ -85,9 +85,9 @@ namespace ElvoVex
                             results.Add(new DisplayDeviceInfo
                             {
                                 DeviceName = dd.DeviceName,
-                                DeviceID = dd.DeviceID,
+                                DeviceID = dm.DeviceID,
                                 EdidId = deviceIdKey,
-                                FriendlyName = dd.DeviceString,
+                                FriendlyName = deviceIdKey != null && edidMap.TryGetValue(deviceIdKey.ToUpperInvariant(), out string model) ? model : dm.DeviceString,
                                 IsPrimary = (dd.StateFlags & DISPLAY_DEVICE_PRIMARY_DEVICE) != 0
                             });
                         }
