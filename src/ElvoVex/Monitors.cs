@@ -133,7 +133,7 @@ namespace ElvoVex
         public void MasterOutLevelNotification(uint numLevels, ref double levels, uint numPeakLevels, ref double peakLevels)
         {
             volumeLevel = levels;
-            isaudiodetected = true;
+            isaudiodetected = false;
 
             if (volumeLevel > -70)
             {
