@@ -1814,12 +1814,14 @@ namespace ElvoVex
                 case "1080i50":
                     return "1080i60";
 
+                case "1080i5994":
                 case "1080i60":
                     return "1080i50";
 
                 case "720p50":
                     return "720p60";
 
+                case "720p5994":
                 case "720p60":
                     return "720p50";
 
@@ -1859,6 +1861,7 @@ namespace ElvoVex
                             m_switcher.SetVideoMode(_BMDSwitcherVideoMode.bmdSwitcherVideoMode1080i50);
                             break;
 
+                        case "1080i5994":
                         case "1080i60":
                             m_switcher.SetVideoMode(_BMDSwitcherVideoMode.bmdSwitcherVideoMode1080i5994);
                             break;
@@ -1867,6 +1870,7 @@ namespace ElvoVex
                             m_switcher.SetVideoMode(_BMDSwitcherVideoMode.bmdSwitcherVideoMode720p50);
                             break;
 
+                        case "720p5994":
                         case "720p60":
                             m_switcher.SetVideoMode(_BMDSwitcherVideoMode.bmdSwitcherVideoMode720p5994);
                             break;
