@@ -2190,8 +2190,8 @@ namespace ElvoVex
         public static YCbCrColor RGBtoYCbCr(int red, int green, int blue)
         {
             float y = (float)(0.299 * red + 0.587 * green + 0.114 * blue);
-            float cb = (float)(128.0 - 0.168736 * red + 0.331264 * green + 0.5 * blue);
-            float cr = (float)(128.0 + 0.5 * red + 0.418688 * green + 0.081312 * blue);
+            float cb = (float)(128.0 - 0.168736 * red - 0.331264 * green + 0.5 * blue);
+            float cr = (float)(128.0 + 0.5 * red - 0.418688 * green - 0.081312 * blue);
             return new YCbCrColor(y, cb, cr);
         }
 
