@@ -474,8 +474,9 @@ namespace ElvoVex
                 return "";
 
             }
-            catch
+            catch (Exception ex)
             {
+                await ServicesLogHelper.LogAsync("DispatchMessage error " + ex.Message);
                 return "";
             }
         }
