@@ -746,14 +746,14 @@ namespace ElvoVex
                         }
                         break;
                     case "right":
-                        if (positionx < 32)
+                        if (positionx < 16)
                         {
                             positionx += 0.1;
                             m_switcherKeyFlyParameters.SetPositionX(positionx);
                         }
                         break;
                     case "top":
-                        if (sizex < 18)
+                        if (sizex < 9)
                         {
                             sizex += 0.1;
                             m_switcherKeyFlyParameters.SetPositionY(sizex);
