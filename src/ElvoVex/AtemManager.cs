@@ -2423,7 +2423,7 @@ namespace ElvoVex
             {
                 AddErrorToLogFile("ATEM_getAudioInputGain ", ex.Message);
             }
-            return Convert.ToInt32(gain);
+            return GainToVolume(gain);
         }
 
 
