@@ -2150,16 +2150,18 @@ namespace ElvoVex
             return (currentview.Equals("camera")) ? true : false;
         }
 
-        public void doTransition(string param)
+        public bool doTransition(string param)
         {
             try
             {
                 m_mixEffectBlock1.PerformAutoTransition();
                 ServicesLogHelper.LogAsync("fade requested");
+                return true;
             }
             catch (Exception ex)
             {
-                ex.Message.ToString();
+                AddErrorToLogFile("ATEM_doTransition ", ex.Message);
+                return false;
             }
         }
 
@@ -2837,8 +2839,7 @@ namespace ElvoVex
                         return GetSavedChromaKeyParameters();
 
                     case "FADE":
-                        doTransition("auto");
-                        return "FADE_OK";
+                        return doTransition("auto") ? "FADE_OK" : "";
 
                     case "KEYING_ON":
                         setKeyOnAir(1);
