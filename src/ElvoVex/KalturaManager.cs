@@ -237,6 +237,13 @@ namespace ElvoVex
 
         public void OnComplete(UploadToken uploadToken, Exception error)
         {
+            if (error != null)
+            {
+                errorMessage = "ERROR: Failed chunk upload: " + error.Message;
+                code = -1;
+                uploaderror = true;
+                return;
+            }
             uploadcompleted = true;
         }
 

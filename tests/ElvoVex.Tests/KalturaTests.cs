@@ -110,5 +110,26 @@ namespace ElvoVex.Tests
             Assert.StartsWith(file + " error ", error);
             Assert.Equal("error:" + error, Progress());
         }
+
+        [Fact]
+        public void UploadTheServerFailsToStoreIsReportedAsError()
+        {
+            Assert.Equal("SUCCESS", Login("pa55"));
+            string file = store + "-lesson4.mp4";
+            File.WriteAllBytes(file, new byte[3000000]);
+            try
+            {
+                // Without its store the server fails the request that completes the entry; with a
+                // file of some megabytes that is the upload, which the attach request overtakes.
+                Directory.Delete(store, true);
+                Assert.Equal("SUCCESS", kalturaManager.uploadFile(file, "Lesson 4"));
+                WaitFor(() => Progress().StartsWith("error:"));
+                Assert.StartsWith("error:ERROR: Failed chunk upload: INTERNAL_SERVER_ERROR: ", Progress());
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
     }
 }
