@@ -339,13 +339,17 @@ namespace ElvoVex
             MediaService.AddContent(entry.Id, resource).SetCompletion(OnContentAddError).Execute(client);
         }
         /// <summary>
-        /// Completion handler for attaching the upload to the entry. It takes only an exception and
-        /// leaves the upload flags untouched.
+        /// Completion handler for attaching the upload to the entry. A failure is reported like a
+        /// failed upload.
         /// </summary>
-        public void OnContentAddError(Exception error)
+        public void OnContentAddError(MediaEntry mediaEntry, Exception error)
         {
-            Console.WriteLine("ERROR: Failed chunk upload: " + error.Message);
-            code = -1;
+            if (error != null)
+            {
+                errorMessage = "ERROR: Failed chunk upload: " + error.Message;
+                code = -1;
+                uploaderror = true;
+            }
 
         }
 
