@@ -60,6 +60,7 @@ namespace ElvoVex
             catch (Exception ex)
             { //Log it or just ignore it.    
                 System.Console.WriteLine(ex.Message);
+                liveResult = "";
             }
             return liveResult;
         }

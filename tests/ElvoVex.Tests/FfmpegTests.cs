@@ -79,6 +79,19 @@ namespace ElvoVex.Tests
             Assert.False(FfmpegHelper.IsLive());
             Assert.False(File.Exists(url));
 
+            // Without ffmpeg.exe in the program's folder no stream starts, and the result says so.
+            string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ffmpeg.exe");
+            File.Delete(exe);
+            try
+            {
+                Assert.Equal("", FfmpegHelper.StartLive(url, "Microphone", "HD Webcam"));
+                Assert.False(FfmpegHelper.IsLive());
+            }
+            finally
+            {
+                File.Copy(TestSupport.Stub("ffmpeg", "ffmpeg.exe"), exe, true);
+            }
+
             Assert.Contains(" -s 1280x720 ", FfmpegHelper.StartLive(url, "Microphone", "HD Webcam"));
             Assert.Equal("1280x720", StreamedSize(url));
         }
