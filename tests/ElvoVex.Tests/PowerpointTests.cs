@@ -2,7 +2,9 @@ using System;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Reflection;
 using ElvoVex.Powerpoint;
+using Microsoft.Office.Interop.PowerPoint;
 using Xunit;
 
 namespace ElvoVex.Tests
@@ -94,6 +96,28 @@ namespace ElvoVex.Tests
             PowerpointManager.StartSlideShow();
             PowerpointManager.GoToSlide(1);
             AssertZone(0, "", 0, 0, 0, 0);
+        }
+
+        [Fact]
+        public void AShowThePresenterEndedStillStopsRestartsAndCloses()
+        {
+            PowerpointManager.OpenPresentation(deck);
+
+            EndShowInPowerPoint();
+            PowerpointManager.StopSlideShow();
+            PowerpointManager.StartSlideShow();
+            AssertZone(1, "circle", 180, 100, 640, 360);
+
+            EndShowInPowerPoint();
+            PowerpointManager.ClosePresentation();
+            Assert.False(PowerpointManager.isRunning());
+        }
+
+        /// <summary>The presenter ends the show in PowerPoint itself, e.g. with Esc.</summary>
+        static void EndShowInPowerPoint()
+        {
+            var presentation = (Presentation)typeof(PowerpointManager).GetField("objPres", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            presentation.SlideShowWindow.View.Exit();
         }
 
         [Fact]

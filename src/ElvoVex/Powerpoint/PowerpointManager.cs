@@ -228,8 +228,8 @@ namespace ElvoVex.Powerpoint
         }
 
         /// <summary>
-        /// Exits the show, closes the presentation, then quits PowerPoint. Any exception ends the
-        /// method silently.
+        /// Exits the show, closes the presentation, then quits PowerPoint. A show that has already
+        /// ended, whose Exit throws, is passed over; any other exception ends the method silently.
         /// </summary>
         public static void ClosePresentation()
         {
@@ -238,7 +238,10 @@ namespace ElvoVex.Powerpoint
                 promptertextfilename = "";
                 if (objPres != null)
                 {
-                    if (isrunning) objPres.SlideShowWindow.View.Exit();
+                    if (isrunning)
+                    {
+                        try { objPres.SlideShowWindow.View.Exit(); } catch { }
+                    }
 
                     objPres.Close();
                     objPres = null; 
@@ -280,8 +283,9 @@ namespace ElvoVex.Powerpoint
                 {
                     if (isrunning)
                     {
-                        objPres.SlideShowWindow.View.Exit();
+                        // Cleared first, so a show that has already ended can be started again.
                         isrunning = false;
+                        objPres.SlideShowWindow.View.Exit();
                     }
                 }
             }
