@@ -51,7 +51,7 @@ namespace ElvoVex
 
         public void setUploadCompleted(bool _value)
         {
-            isuploadcompleted = false;
+            isuploadcompleted = _value;
         }
 
         public void setAuthCookie(string _cookie)
