@@ -97,6 +97,7 @@ namespace ElvoVex
                 };
                 proc.StartInfo = psi;
                 proc.Start();
+                proc.Dispose();
             }
             catch
             {
