@@ -109,7 +109,10 @@ namespace ElvoVex
 
                 }
 
-                openSession();
+                if (!openSession().Equals("SUCCESS"))
+                {
+                    return "ERROR";
+                }
 
                 if (user_id.Equals(""))
                 {
