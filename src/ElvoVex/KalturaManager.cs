@@ -240,6 +240,7 @@ namespace ElvoVex
 
         public void OnComplete(UploadToken uploadToken, Exception error)
         {
+            fileStream.Close();
             if (error != null)
             {
                 errorMessage = "ERROR: Failed chunk upload: " + error.Message;
@@ -247,6 +248,7 @@ namespace ElvoVex
                 uploaderror = true;
                 return;
             }
+            uploadingpercent = 100;
             uploadcompleted = true;
         }
 
