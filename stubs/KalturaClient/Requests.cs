@@ -38,13 +38,6 @@ namespace Kaltura.Request
             return this;
         }
 
-        /// <summary>A completion that takes only the error (null when the call succeeded).</summary>
-        public RequestBuilder<T> SetCompletion(Action<Exception> handler)
-        {
-            onCompletion = (response, error) => handler(error);
-            return this;
-        }
-
         public T ExecuteAndWaitForResponse(Client client)
         {
             JToken result = client.Call(service, action, GetParameters(), file);
