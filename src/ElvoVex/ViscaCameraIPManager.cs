@@ -12,6 +12,7 @@ namespace ElvoVex
         
         public async Task<string> AddCameraAsync(string id, string ip, int port = 52381, bool useTcp = false)
         {
+            ViscaCameraIP cam = null;
             try
             {
                 if (_cameras.ContainsKey(id)) return "";
@@ -20,7 +21,7 @@ namespace ElvoVex
                 int num = 0;
                 int.TryParse(new string(id.Where(char.IsDigit).ToArray()), out num);
                 int localPort = 60000 + num;
-                var cam = new ViscaCameraIP(ip, port, useTcp, localPort);
+                cam = new ViscaCameraIP(ip, port, useTcp, localPort);
 
                 cam.OnResponse += (data =>  ServicesLogHelper.Log($"[{id}] RX: {ViscaCameraIP.ToHex(data)}"));
                 await cam.ConnectAsync();
@@ -34,6 +35,7 @@ namespace ElvoVex
             }
             catch (Exception ex)
             {
+                cam?.Dispose();
                 await ServicesLogHelper.Log($"Camera '{id}' connection error: " + ex.Message);
             }
             return "";
