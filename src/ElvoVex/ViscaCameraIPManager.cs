@@ -20,7 +20,7 @@ namespace ElvoVex
 
                 int num = 0;
                 int.TryParse(new string(id.Where(char.IsDigit).ToArray()), out num);
-                int localPort = 60000 + num;
+                int localPort = num > 0 && num <= 5535 ? 60000 + num : 0; // else any free local port
                 cam = new ViscaCameraIP(ip, port, useTcp, localPort);
 
                 cam.OnResponse += (data =>  ServicesLogHelper.Log($"[{id}] RX: {ViscaCameraIP.ToHex(data)}"));

@@ -170,6 +170,15 @@ namespace ElvoVex.Tests
                 await manager.ExecuteAppServicesMessage(Message("CAMERA_IP", "RECALL_PRESET", "1", "CAM8"));
                 Thread.Sleep(500);
                 Assert.Equal(count, camera.Received.Length);
+
+                // ids without digits, or with more digits than a port takes, each get a local port of their own
+                foreach (var id in new[] { "FRONT", "BACK", "CAM123456" })
+                {
+                    Assert.Equal("CAMERA_INIT_OK", await manager.AddCameraAsync(id, "127.0.0.1", port));
+                    int from = camera.Received.Length;
+                    Assert.Equal("OK", await manager.ExecuteAppServicesMessage(Message("CAMERA_IP", "MOVE", "up", id)));
+                    camera.WaitFor(from, "81 01 06 01 07 07 03 01 FF");
+                }
             }
         }
 
