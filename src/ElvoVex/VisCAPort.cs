@@ -24,6 +24,7 @@ namespace ElvoVex
 
         private List<VISCAPacket> waitingForAck = new List<VISCAPacket>(15);
         private List<VISCAPacket> waitingForCompletion = new List<VISCAPacket>(60);
+        private readonly object listsLock = new object(); // the queue worker and the receive thread share the lists
 
         private readonly BackgroundWorker queueThread = new BackgroundWorker();
 
@@ -160,27 +161,30 @@ namespace ElvoVex
 
         private void QueueMaintenance()
         {
-            removeExpired(priority0Queue);
-            removeExpired(priority1Queue);
-            removeExpired(priority2Queue);
-            removeExpired(waitingForAck);
-            removeExpired(waitingForCompletion);
-            foreach (VISCAPacket p in waitingForAck.ToList<VISCAPacket>())
+            lock (listsLock)
             {
-                if (p.ResendTimeout > 0 && Environment.TickCount > p.SentTimeStamp + p.ResendTimeout)
+                removeExpired(priority0Queue);
+                removeExpired(priority1Queue);
+                removeExpired(priority2Queue);
+                removeExpired(waitingForAck);
+                removeExpired(waitingForCompletion);
+                foreach (VISCAPacket p in waitingForAck.ToList<VISCAPacket>())
                 {
-                    waitingForAck.Remove(p);
-                    p.Queue();
+                    if (p.ResendTimeout > 0 && Environment.TickCount > p.SentTimeStamp + p.ResendTimeout)
+                    {
+                        waitingForAck.Remove(p);
+                        p.Queue();
+                    }
                 }
-            }
 
-            foreach(VISCAPacket p in waitingForCompletion.ToList<VISCAPacket>())
-            {
-                if (p.ResendTimeout > 0 && Environment.TickCount > p.SentTimeStamp + p.ResendTimeout)
+                foreach(VISCAPacket p in waitingForCompletion.ToList<VISCAPacket>())
                 {
-                    waitingForCompletion.Remove(p);
-                    p.Socket = 0x00;
-                    p.Queue();
+                    if (p.ResendTimeout > 0 && Environment.TickCount > p.SentTimeStamp + p.ResendTimeout)
+                    {
+                        waitingForCompletion.Remove(p);
+                        p.Socket = 0x00;
+                        p.Queue();
+                    }
                 }
             }
         }
@@ -196,14 +200,17 @@ namespace ElvoVex
         }
         private void DeQueue(List<VISCAPacket> queue)
         {
-            foreach(VISCAPacket p in queue.ToList<VISCAPacket>())
+            lock (listsLock)
             {
-                if (!WaitingForAck(p.CameraNumber) && CommandsAwaitingCompletion(p.CameraNumber) <= 1)
+                foreach(VISCAPacket p in queue.ToList<VISCAPacket>())
                 {
-                    Send(p);
-                    waitingForAck.Add(p);
-                    queue.Remove(p);
-                    return;
+                    if (!WaitingForAck(p.CameraNumber) && CommandsAwaitingCompletion(p.CameraNumber) <= 1)
+                    {
+                        Send(p);
+                        waitingForAck.Add(p);
+                        queue.Remove(p);
+                        return;
+                    }
                 }
             }
         }
@@ -232,29 +239,35 @@ namespace ElvoVex
         }
         private void HandleAck(VISCAPacket ackPacket)
         {
-            foreach (VISCAPacket p in waitingForAck)
+            lock (listsLock)
             {
-                if (p.CameraNumber == ackPacket.CameraNumber)
+                foreach (VISCAPacket p in waitingForAck)
                 {
-                    VISCAPacket.ErrorLogManager("Ack received after" + Convert.ToString(Environment.TickCount - p.SentTimeStamp));
-                    p.Socket = ackPacket.Socket;
-                    waitingForCompletion.Add(p);
-                    waitingForAck.Remove(p);
-                    return;
+                    if (p.CameraNumber == ackPacket.CameraNumber)
+                    {
+                        VISCAPacket.ErrorLogManager("Ack received after" + Convert.ToString(Environment.TickCount - p.SentTimeStamp));
+                        p.Socket = ackPacket.Socket;
+                        waitingForCompletion.Add(p);
+                        waitingForAck.Remove(p);
+                        return;
+                    }
                 }
             }
         }
         private void HandleResponse(VISCAPacket responsePacket)
         {
             try {
-                foreach (VISCAPacket p in waitingForAck)
+                lock (listsLock)
                 {
-                    if (p.CameraNumber == responsePacket.CameraNumber)
+                    foreach (VISCAPacket p in waitingForAck)
                     {
-                        VISCAPacket.ErrorLogManager("Response Recieved after" + Convert.ToString(Environment.TickCount - p.SentTimeStamp));
-                        waitingForAck.Remove(p);
-                        p.Camera.UpdatePropertiesFromDict(VISCAPacket.ResponseToDict(responsePacket, p));
-                        break;
+                        if (p.CameraNumber == responsePacket.CameraNumber)
+                        {
+                            VISCAPacket.ErrorLogManager("Response Recieved after" + Convert.ToString(Environment.TickCount - p.SentTimeStamp));
+                            waitingForAck.Remove(p);
+                            p.Camera.UpdatePropertiesFromDict(VISCAPacket.ResponseToDict(responsePacket, p));
+                            break;
+                        }
                     }
                 }
             }
@@ -263,13 +276,16 @@ namespace ElvoVex
         }
         private void HandleCompletion(VISCAPacket completionPacket)
         {
-            foreach (VISCAPacket p in waitingForCompletion)
+            lock (listsLock)
             {
-                if (p.CameraNumber == completionPacket.CameraNumber && p.Socket == completionPacket.Socket)
+                foreach (VISCAPacket p in waitingForCompletion)
                 {
-                    VISCAPacket.ErrorLogManager("Command complete received after" + Convert.ToString(Environment.TickCount - p.SentTimeStamp));
-                    waitingForCompletion.Remove(p);
-                    return;
+                    if (p.CameraNumber == completionPacket.CameraNumber && p.Socket == completionPacket.Socket)
+                    {
+                        VISCAPacket.ErrorLogManager("Command complete received after" + Convert.ToString(Environment.TickCount - p.SentTimeStamp));
+                        waitingForCompletion.Remove(p);
+                        return;
+                    }
                 }
             }
         }
@@ -310,17 +326,20 @@ namespace ElvoVex
             }
             if (packet.QueuedTimeStamp == 0)
                 packet.QueuedTimeStamp = Environment.TickCount;
-            switch (packet.Priority)
+            lock (listsLock)
             {
-                case PacketPriority.Extreme:
-                    priority0Queue.Add(packet);
-                    break;
-                case PacketPriority.High:
-                    priority1Queue.Add(packet);
-                    break;
-                case PacketPriority.Low:
-                    priority2Queue.Add(packet);
-                    break;
+                switch (packet.Priority)
+                {
+                    case PacketPriority.Extreme:
+                        priority0Queue.Add(packet);
+                        break;
+                    case PacketPriority.High:
+                        priority1Queue.Add(packet);
+                        break;
+                    case PacketPriority.Low:
+                        priority2Queue.Add(packet);
+                        break;
+                }
             }
             if (!queueThread.IsBusy)
             {
