@@ -133,7 +133,7 @@ namespace ElvoVex
 
         private static int AngleToRegion(float angle)
         {
-            return (int) ((4 * angle / Math.PI) + 0.5) % 8;
+            return (int) ((angle / 45) + 0.5) % 8;
         }
 
         private static float GetAngle(Vector2 vector)
