@@ -72,6 +72,8 @@ namespace ElvoVex
             _thread.RunWorkerCompleted += ThreadUpdater;
             _thread.WorkerReportsProgress = true;
             _thread.RunWorkerAsync();
+            _panTiltAccelTimer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(500) };
+            _panTiltAccelTimer.Tick += PanTiltAccelTimerTick;
         }
 
         internal VISCAPort Port { get; set; }
@@ -108,6 +110,7 @@ namespace ElvoVex
             switch (_accelerationProfile)
             {
                 case AccelerationProfiles.Nudgeandgo:
+                    _panTiltAccelTimer.Stop();
                     if (_accelerationIndex == 1)
                     {
                         _accelerationIndex = 2;
@@ -400,6 +403,7 @@ namespace ElvoVex
                             PanTiltNudge(velocity);
                             _accelerationIndex = 1;
                             _accelerationVector = velocity;
+                            _panTiltAccelTimer.Start();
                             break;
                         case 1:
                             if (velocity.Length() == 0)
