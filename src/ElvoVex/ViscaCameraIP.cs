@@ -183,6 +183,8 @@ namespace ElvoVex
                 while (!token.IsCancellationRequested)
                 {
                     int bytes = await _tcpStream.ReadAsync(buffer, 0, buffer.Length, token);
+                    if (bytes == 0)
+                        break; // the camera closed the connection
                     if (bytes > 0)
                     {
                         byte[] data = new byte[bytes];
