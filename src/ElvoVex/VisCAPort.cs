@@ -207,6 +207,8 @@ namespace ElvoVex
                     if (!WaitingForAck(p.CameraNumber) && CommandsAwaitingCompletion(p.CameraNumber) <= 1)
                     {
                         Send(p);
+                        if (!packetSent)
+                            return; // not written: it stays queued
                         waitingForAck.Add(p);
                         queue.Remove(p);
                         return;
@@ -306,8 +308,9 @@ namespace ElvoVex
                 packet.SentTimeStamp = Environment.TickCount;
                 packetSent = true;
             }
-            catch
+            catch (Exception ex)
             {
+                VISCAPacket.ErrorLogManager("Packet not sent: " + ex.Message);
             }
         }
         private void ThreadUpdater(object sender, RunWorkerCompletedEventArgs e)
