@@ -273,7 +273,8 @@ namespace ElvoVex
                     }
                 }
             }
-            catch {
+            catch (Exception ex) {
+                VISCAPacket.ErrorLogManager("Response not handled: " + ex.Message);
             }
         }
         private void HandleCompletion(VISCAPacket completionPacket)
