@@ -316,7 +316,7 @@ namespace ElvoVex
         }
         private void ThreadUpdater(object sender, RunWorkerCompletedEventArgs e)
         {
-            if (priority2Queue.Count > 0 || priority1Queue.Count > 0 || priority0Queue.Count > 0)
+            if (priority2Queue.Count > 0 || priority1Queue.Count > 0 || priority0Queue.Count > 0 || waitingForAck.Count > 0 || waitingForCompletion.Count > 0)
             {
                 queueThread.RunWorkerAsync();
             }
