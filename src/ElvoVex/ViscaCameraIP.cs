@@ -165,8 +165,15 @@ namespace ElvoVex
             {
                 while (!token.IsCancellationRequested)
                 {
-                    var result = await _udpClient.ReceiveAsync();
-                    OnResponse?.Invoke(result.Buffer);
+                    try
+                    {
+                        var result = await _udpClient.ReceiveAsync();
+                        OnResponse?.Invoke(result.Buffer);
+                    }
+                    catch (SocketException e) when (e.SocketErrorCode == SocketError.ConnectionReset || e.SocketErrorCode == SocketError.ConnectionRefused)
+                    {
+                        // the camera was unreachable for a moment: listen on
+                    }
                 }
             }
             catch (ObjectDisposedException) { }
