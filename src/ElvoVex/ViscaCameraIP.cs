@@ -201,8 +201,9 @@ namespace ElvoVex
                 }
             }
             catch (OperationCanceledException) { }
-            catch (Exception)
+            catch (Exception ex)
             {
+                await ServicesLogHelper.LogAsync($"VISCA TCP listener for {Ip} stopped: " + ex.Message);
             }
         }
 
