@@ -428,8 +428,8 @@ namespace ElvoVex
 
         public void PanTiltNudge(Vector2 direction)
         {
-            var panDelta = (short) (direction.X/Math.Abs(direction.X));
-            var tiltDelta = (short) (direction.Y/Math.Abs(direction.Y));
+            var panDelta = (short) Math.Sign(direction.X);
+            var tiltDelta = (short) Math.Sign(direction.Y);
             var packet = VISCAPacket.PanTiltDrive_Relative(this, panDelta, tiltDelta);
             packet.TTL = 3000;
             packet.Queue();
