@@ -444,6 +444,8 @@ namespace ElvoVex
         public void PanTiltRelative(short panDelta, short tiltDelta, byte panSpeed, byte tiltSpeed)
         {
             var packet = VISCAPacket.PanTiltDrive_Relative(this, panDelta, tiltDelta);
+            packet.packetBytes[4] = panSpeed;
+            packet.packetBytes[5] = tiltSpeed;
             packet.Queue();
         }
 
