@@ -245,7 +245,7 @@ namespace ElvoVex
             }
             catch (Exception ex)
             {
-
+                await ServicesLogHelper.LogAsync($"RecallPresetAsync: error recalling preset " + ex.Message);
             }
         }
 
@@ -266,7 +266,7 @@ namespace ElvoVex
             }
             catch (Exception ex)
             {
-                
+                await ServicesLogHelper.LogAsync($"SavePresetAsync: error saving preset " + ex.Message);
             }
 
         }
@@ -345,6 +345,7 @@ namespace ElvoVex
             }
             catch (Exception ex)
             {
+                await ServicesLogHelper.LogAsync($"ZoomCameraAsync: error zooming camera " + ex.Message);
             }
         }
 
@@ -374,6 +375,7 @@ namespace ElvoVex
             }
             catch (Exception ex)
             {
+                await ServicesLogHelper.LogAsync($"SetCameraFocusAsync: error focusing camera " + ex.Message);
             }
         }
 
