@@ -398,8 +398,8 @@ namespace ElvoVex
                             string ip = message["CAMERA_IP"] as string;
                             string myPort = message["CAMERA_PORT"] as string;
                             int port = 52381;
-                            if (!string.IsNullOrWhiteSpace(myPort))
-                                int.TryParse(myPort, out port);
+                            if (!string.IsNullOrWhiteSpace(myPort) && int.TryParse(myPort, out int parsedPort))
+                                port = parsedPort;
 
                             await ServicesLogHelper.LogAsync("Adding camera "+ id + " ip "+ip + " port " + myPort);
 
