@@ -131,9 +131,9 @@ namespace BMDSwitcherAPI
             StreamUrl = url;
         }
 
-        public void SetKey(string url)
+        public void SetKey(string key)
         {
-            StreamKey = url;
+            StreamKey = key;
         }
     }
 
