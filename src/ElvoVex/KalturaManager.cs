@@ -134,9 +134,9 @@ namespace ElvoVex
                 }
                 return "SUCCESS";
             }
-            catch (Exception ex2)
+            catch (Exception ex)
             { //Log it or just ignore it.        
-                return ex2.ToString();
+                return ex.ToString();
             }
         }
 
