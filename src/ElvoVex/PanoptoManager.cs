@@ -61,7 +61,7 @@ namespace ElvoVex
 
         /// <summary>
         /// Returns a status string instead of throwing: "Empty file path" when no file is given,
-        /// otherwise the result of startAsynchronousUpload. An empty _folderId keeps whatever
+        /// otherwise the result of runUpload. An empty _folderId keeps whatever
         /// folder an earlier call set, because folderID is static.
         /// </summary>
         public string uploadFile(string _server, string _filePath = "", string _title = "video file", string _folderId = "", string _sessionID="")
@@ -74,7 +74,7 @@ namespace ElvoVex
             if (!_filePath.Equals(""))
             {
                 filePath = _filePath;
-                return startAsynchronousUpload(filePath, _title, _sessionID);
+                return runUpload(filePath, _title, _sessionID);
             }
             return "Empty file path";
         }
@@ -86,7 +86,7 @@ namespace ElvoVex
         /// the message names the failing step, then the folder, title and error text, e.g.
         /// "Uploading File... - &lt;folder&gt; - &lt;title&gt; - &lt;error&gt;".
         /// </summary>
-        string startAsynchronousUpload(string _filePath, string _title, string _sessionID)
+        string runUpload(string _filePath, string _title, string _sessionID)
         {
 
             string debug = "";
