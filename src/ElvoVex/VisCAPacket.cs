@@ -341,7 +341,7 @@ namespace ElvoVex
         //INQUIRY
         internal static VISCAPacket Inquiry(ViscaCamera camera, InquiryType inquiryType)
         {
-            return new VISCAPacket(camera, new byte[] { (byte)(0x80 | camera.CameraNumber), 0x09, BitConverter.GetBytes((UInt16)(int)inquiryType)[1], BitConverter.GetBytes((UInt16)(int)inquiryType)[0], 0xFF }, PacketType.Inquiry);
+            return new VISCAPacket(camera, new byte[] { (byte)(0x80 | camera.CameraNumber), 0x09, BitConverter.GetBytes((UInt16)inquiryType)[1], BitConverter.GetBytes((UInt16)inquiryType)[0], 0xFF }, PacketType.Inquiry);
         }
         internal static Dictionary<InquiryType, object> ResponseToDict(VISCAPacket responsePacket, VISCAPacket inquiryPacket)
         {
