@@ -18,9 +18,9 @@ namespace ElvoVex
                 if (_cameras.ContainsKey(id)) return "";
 
 
-                int num = 0;
-                int.TryParse(new string(id.Where(char.IsDigit).ToArray()), out num);
-                int localPort = num > 0 && num <= 5535 ? 60000 + num : 0; // else any free local port
+                int cameraNumber = 0;
+                int.TryParse(new string(id.Where(char.IsDigit).ToArray()), out cameraNumber);
+                int localPort = cameraNumber > 0 && cameraNumber <= 5535 ? 60000 + cameraNumber : 0; // else any free local port
                 cam = new ViscaCameraIP(ip, port, useTcp, localPort);
 
                 cam.OnResponse += (data =>  ServicesLogHelper.Log($"[{id}] RX: {ViscaCameraIP.ToHex(data)}"));
