@@ -155,12 +155,12 @@ namespace ElvoVex
             else if (x > 0)
             {
                 if (y >= 0) angle = (float) (180 * Math.Atan(y / x) / Math.PI);
-                else if (y < 0) angle = (float) (180 * Math.Atan(y / x) / Math.PI - -360);
+                else if (y < 0) angle = (float) (180 * Math.Atan(y / x) / Math.PI + 360);
             }
             else if (x < 0)
             {
                 if (y >= 0) angle = (float) (180 - 180 * Math.Atan(-y / x) / Math.PI);
-                else if (y < 0) angle = (float) (-180 - -180 * Math.Atan(y / x) / Math.PI - -360);
+                else if (y < 0) angle = (float) (-180 + 180 * Math.Atan(y / x) / Math.PI + 360);
             }
 
             return angle;
