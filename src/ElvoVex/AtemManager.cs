@@ -24,7 +24,7 @@ namespace ElvoVex
         private IBMDSwitcherMixEffectBlock m_mixEffectBlock1;
         private IBMDSwitcherKey m_switcherKey;
         private IBMDSwitcherKeyChromaParameters m_switcherKeyChromaParameters;
-        private IBMDSwitcherSaveRecall m_switcherKeySaveRecall;
+        private IBMDSwitcherSaveRecall m_switcherSaveRecall;
         private IBMDSwitcherKeyAdvancedChromaParameters m_switcherKeyAdvancedChromaParameters;
         private IBMDSwitcherKeyFlyParameters m_switcherKeyFlyParameters;
         private IBMDSwitcherKeyPatternParameters m_switcherKeyPatternParameters;
@@ -356,8 +356,8 @@ namespace ElvoVex
             {
                 if (m_switcher != null)
                 {
-                    m_switcherKeySaveRecall = (IBMDSwitcherSaveRecall)m_switcher;
-                    m_switcherKeySaveRecall.Save(_BMDSwitcherSaveRecallType.bmdSwitcherSaveRecallTypeStartupState);
+                    m_switcherSaveRecall = (IBMDSwitcherSaveRecall)m_switcher;
+                    m_switcherSaveRecall.Save(_BMDSwitcherSaveRecallType.bmdSwitcherSaveRecallTypeStartupState);
                 }
             }
             catch (Exception ex)
@@ -731,10 +731,10 @@ namespace ElvoVex
         {
             try
             {
-                double sizex, positionx;
+                double positiony, positionx;
 
                 m_switcherKeyFlyParameters.GetPositionX(out positionx);
-                m_switcherKeyFlyParameters.GetPositionY(out sizex);
+                m_switcherKeyFlyParameters.GetPositionY(out positiony);
 
                 switch (direction)
                 {
@@ -753,17 +753,17 @@ namespace ElvoVex
                         }
                         break;
                     case "top":
-                        if (sizex < 9)
+                        if (positiony < 9)
                         {
-                            sizex += 0.1;
-                            m_switcherKeyFlyParameters.SetPositionY(sizex);
+                            positiony += 0.1;
+                            m_switcherKeyFlyParameters.SetPositionY(positiony);
                         }
                         break;
                     case "bottom":
-                        if (sizex > -9)
+                        if (positiony > -9)
                         {
-                            sizex -= 0.1;
-                            m_switcherKeyFlyParameters.SetPositionY(sizex);
+                            positiony -= 0.1;
+                            m_switcherKeyFlyParameters.SetPositionY(positiony);
                         }
                         break;
                 }
@@ -2356,16 +2356,16 @@ namespace ElvoVex
                 audiomixer.CreateIterator(ref audioInputIteratorIID, out audioInputIteratorPtr);
                 audioInputIterator = (IBMDSwitcherFairlightAudioInputIterator)Marshal.GetObjectForIUnknown(audioInputIteratorPtr);
 
-                int c = 1;
+                int inputindex = 1;
                 while (true)
                 {
                     IBMDSwitcherFairlightAudioInput audioinput;
                     audioInputIterator.Next(out audioinput);
                     if (audioinput == null)
                         break;
-                    if (audioinputindex == c)
+                    if (audioinputindex == inputindex)
                         return audioinput;
-                    c++;
+                    inputindex++;
                 }
 
                 return null;
@@ -2712,11 +2712,11 @@ namespace ElvoVex
                             m_switcherKeyPatternParameters.SetSoftness(0.0);
                             break;
                     }
-                    _BMDSwitcherPatternStyle outObject;
-                    m_switcherKeyPatternParameters.GetPattern(out outObject);
-                    if (outObject == _BMDSwitcherPatternStyle.bmdSwitcherPatternStyleCircleIris)
+                    _BMDSwitcherPatternStyle patternstyle;
+                    m_switcherKeyPatternParameters.GetPattern(out patternstyle);
+                    if (patternstyle == _BMDSwitcherPatternStyle.bmdSwitcherPatternStyleCircleIris)
                         return "circle";
-                    else if (outObject == _BMDSwitcherPatternStyle.bmdSwitcherPatternStyleRectangleIris)
+                    else if (patternstyle == _BMDSwitcherPatternStyle.bmdSwitcherPatternStyleRectangleIris)
                         return "rectangle";
                     else
                         return "nope";
