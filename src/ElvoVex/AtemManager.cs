@@ -2020,8 +2020,7 @@ namespace ElvoVex
 
             for (uint i = 0; i < stillcount; i++)
             {
-                var sw3 = new MediaStill(switcherStill, i);
-                stills.Add(sw3);
+                stills.Add(new MediaStill(switcherStill, i));
             }
 
             //get the player Ids for stills
@@ -2147,7 +2146,7 @@ namespace ElvoVex
         public bool isCameraView()
         {
 
-            return (currentview.Equals("camera")) ? true : false;
+            return currentview.Equals("camera");
         }
 
         public bool doTransition(string param)
@@ -2795,7 +2794,7 @@ namespace ElvoVex
                 }
                 else
                 {
-                    setSwitcherKeyFlyPositionAndSize((double)posx, (double)posy, (double)sizex, (double)sizey);
+                    setSwitcherKeyFlyPositionAndSize(posx, posy, sizex, sizey);
                 }
 
                 //apply crop
@@ -2805,7 +2804,7 @@ namespace ElvoVex
                 }
                 else
                 {
-                    setChromaKeyMask((double)cropleft, (double)cropright, (double)croptop, (double)cropbottom);
+                    setChromaKeyMask(cropleft, cropright, croptop, cropbottom);
                 }
 
                 await Task.Delay(30);
@@ -2974,8 +2973,7 @@ namespace ElvoVex
 
                     case "GET_OVERLAY_SIZE_PERCENT":
                         {
-                            int _val = (int)getSwitcherKeyFlySizePercent();
-                            return _val.ToString();
+                            return getSwitcherKeyFlySizePercent().ToString();
                         }
 
 
@@ -2988,10 +2986,10 @@ namespace ElvoVex
                     //chromakey edition
                     case "SET_CROP":
                         {
-                            int vleft = (int)Convert.ToInt32((message["LEFT"] as string));
-                            int vright = (int)Convert.ToInt32((message["RIGHT"] as string));
-                            int vtop = (int)Convert.ToInt32((message["TOP"] as string));
-                            int vbottom = (int)Convert.ToInt32((message["BOTTOM"] as string));
+                            int vleft = Convert.ToInt32((message["LEFT"] as string));
+                            int vright = Convert.ToInt32((message["RIGHT"] as string));
+                            int vtop = Convert.ToInt32((message["TOP"] as string));
+                            int vbottom = Convert.ToInt32((message["BOTTOM"] as string));
 
                             if (vleft < 0 || vleft > 100 || vtop < 0 || vtop > 100 || vright < 0 || vright > 100 || vbottom < 0 || vbottom > 100)
                                 break;
@@ -3006,8 +3004,7 @@ namespace ElvoVex
                     case "GET_CHROMAKEY_BACKGROUND":
                     case "GET_CHROMAKEY_EDGE":
                         {
-                            int _val = (int)getChromaKeyParameter((message["VALUE"] as string));                            
-                            return _val.ToString();
+                            return getChromaKeyParameter((message["VALUE"] as string)).ToString();
                         }
 
                     case "GET_CHROMAKEY_PARAMETERS":
@@ -3025,13 +3022,12 @@ namespace ElvoVex
 
                     case "GET_MASTER_OUT_FADER_GAIN":
                         {
-                            int retvalue = (int)getMasterOutFaderVolume();
-                            return retvalue.ToString();
+                            return getMasterOutFaderVolume().ToString();
                         }
 
                     case "SET_MASTER_OUT_FADER_GAIN":
                         {
-                            double _val = (double)Convert.ToDouble((message["VALUE"] as string));
+                            double _val = Convert.ToDouble((message["VALUE"] as string));
                             setMasterOutFaderGain(_val);
                             break;
                         }
@@ -3108,8 +3104,7 @@ namespace ElvoVex
         {
             try
             {
-                string logtext = "";
-                logtext = DateTime.Now.ToShortDateString() + " " + DateTime.Now.ToShortTimeString() + " " + code + " = " + description;
+                string logtext = DateTime.Now.ToShortDateString() + " " + DateTime.Now.ToShortTimeString() + " " + code + " = " + description;
 
                 ServicesLogHelper.LogAsync(logtext);
             }
