@@ -60,8 +60,7 @@ namespace ElvoVex.Tests
         [Fact]
         public void LoginChecksPasswordAndSession()
         {
-            string wrongPassword = Login("wrong");
-            Assert.Contains("USER_WRONG_PASSWORD", wrongPassword);
+            Assert.Contains("USER_WRONG_PASSWORD", Login("wrong"));
             Assert.Equal("SUCCESS", Login("pa55"));
         }
 
