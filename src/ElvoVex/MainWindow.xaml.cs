@@ -247,12 +247,12 @@ namespace ElvoVex
                 );
 
                 // Send back a response
-                var status = await args.Request.SendResponseAsync(response);
+                await args.Request.SendResponseAsync(response);
 
                 // Callback for Node
                 try
                 {
-                    var result = await connection.SendMessageAsync(response);
+                    await connection.SendMessageAsync(response);
                 }
                 catch (Exception ex)
                 {
@@ -403,9 +403,7 @@ namespace ElvoVex
 
                             await ServicesLogHelper.LogAsync("Adding camera "+ id + " ip "+ip + " port " + myPort);
 
-                            string result = await viscaCameraIPManager.AddCameraAsync(id, ip, port);
-
-                            return result;
+                            return await viscaCameraIPManager.AddCameraAsync(id, ip, port);
                         }
                         else
                         if (viscaCameraIPManager != null)
@@ -494,7 +492,7 @@ namespace ElvoVex
 
                     try
                     {
-                        var result = await connection.SendMessageAsync(res);
+                        await connection.SendMessageAsync(res);
                     }
                     catch (Exception ex)
                     {
