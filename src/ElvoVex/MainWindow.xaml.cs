@@ -359,13 +359,13 @@ namespace ElvoVex
                                 }
 
                                 int panValue = Convert.ToInt32(message["PAN"] as string);
-                                int tildValue = Convert.ToInt32(message["TILT"] as string);
+                                int tiltValue = Convert.ToInt32(message["TILT"] as string);
                                 int zoomValue = Convert.ToInt32(message["ZOOM"] as string);
 
                                 string cameraName = message["CAMERA_NAME"] as string;
                                 string appName = message["APP_NAME"] as string;
 
-                                string result = UVCCameraManager.Init(cameraName, panValue, tildValue, zoomValue, appName.Equals("STOODEO"));// if Stodeo no validation of max/min because java file have default value
+                                string result = UVCCameraManager.Init(cameraName, panValue, tiltValue, zoomValue, appName.Equals("STOODEO"));// if Stodeo no validation of max/min because java file have default value
                                 if (result.StartsWith("OK"))
                                     hasUVCCamera = true;
                                 else
@@ -813,14 +813,14 @@ namespace ElvoVex
             {
                 // Names of ZIP file and extracted folder
                 string zipFileName = "VelmevexAvatar.zip";
-                string extractedFolderName = "VelmevexAvatarApp";
-                string extractedFolderName2 = "VelmevexAvatar";
+                string zipFolderName = "VelmevexAvatarApp";
+                string extractedFolderName = "VelmevexAvatar";
 
                 // ZIP path ( install folder)
-                string sourceZip = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, extractedFolderName, zipFileName);
+                string sourceZip = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, zipFolderName, zipFileName);
 
                 string localFolder = Windows.Storage.ApplicationData.Current.LocalFolder.Path;
-                string destinationPath = System.IO.Path.Combine(localFolder, extractedFolderName2);
+                string destinationPath = System.IO.Path.Combine(localFolder, extractedFolderName);
                 if (!System.IO.File.Exists(sourceZip))
                 {
                     await ServicesLogHelper.LogAsync($"ERROR : ZIP file not found at: {sourceZip}");
