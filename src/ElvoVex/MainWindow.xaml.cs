@@ -321,7 +321,7 @@ namespace ElvoVex
                             return atemManager.ExecuteAppServicesMessage(message);
                         else
                         {
-                            if ((message["CMD"] as string).Equals("INIT"))
+                            if (cmd.Equals("INIT"))
                             {
                                 await InitAtemService();
                                 if (atemManager != null && atemManager.isConnected())
@@ -348,7 +348,7 @@ namespace ElvoVex
                         break;
 
                     case "CAMERA":
-                        if ((message["CMD"] as string).Equals("INIT_UVC"))
+                        if (cmd.Equals("INIT_UVC"))
                         {
 
                             try
@@ -554,7 +554,7 @@ namespace ElvoVex
 
                         panoptoManager.setAuthCookie(cookie);
 
-                        return panoptoManager.uploadFile(server, fileName, panoptoName, panoptoFolder, session).ToString();
+                        return panoptoManager.uploadFile(server, fileName, panoptoName, panoptoFolder, session);
                     default:
                         return "";
                 }
@@ -582,7 +582,7 @@ namespace ElvoVex
                         string server = message["SERVER"] as string;
                         string partnerId = message["PARTNER_ID"] as string;
                         string adminSecret = message["ADMIN_SECRET"] as string;
-                        return kalturaManager.logOn(server, login, password, partnerId, adminSecret).ToString();
+                        return kalturaManager.logOn(server, login, password, partnerId, adminSecret);
 
                     case "UPLOAD":
 
